@@ -5,9 +5,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Speckle.Desktop.Services.Accounts;
-using Speckle.Desktop.Services.ArchicadReceive;
-using Speckle.Desktop.Services.Downloader;
+// AREA-OPEN using Speckle.Desktop.Services.Accounts;
+// AREA-OPEN using Speckle.Desktop.Services.ArchicadReceive;
+// AREA-OPEN using Speckle.Desktop.Services.Downloader;
 using Speckle.Desktop.Services.Updates;
 using Speckle.Sdk;
 using Speckle.Sdk.Dependencies;
@@ -34,14 +34,14 @@ public class DesktopWebHost
       x.ValidateOnBuild = false;
     });
     builder.Services.AddSpeckleSdk(new Sdk.Application("DesktopService", "desktopservice"), "3", "Speckle.Services", typeof(Objects.Geometry.Point).Assembly);
-    builder.Services.AddPowerBi();
+    // AREA-OPEN builder.Services.AddPowerBi();
 
-    builder.Services.AddAuth();
+    // AREA-OPEN builder.Services.AddAuth();
 
     builder.Services.AddSpeckleLogging();
 
-    builder.Services.AddHostedService<AccountUpdater>();
-    builder.Services.AddHostedService<UpdateBackgroundService>();
+    // AREA-OPEN builder.Services.AddHostedService<AccountUpdater>();
+    // AREA-OPEN builder.Services.AddHostedService<UpdateBackgroundService>();
 
     // allow cors as the kit sdk calls from the browser
     builder.Services.AddCors(options =>
@@ -53,9 +53,9 @@ public class DesktopWebHost
 
     WebApplication app = builder.Build();
     app.UseCors();
-    app.MapPowerBi();
-    app.MapAuth();
-    app.MapArchicadReceive();
+    // AREA-OPEN app.MapPowerBi();
+    // AREA-OPEN app.MapAuth();
+    // AREA-OPEN app.MapArchicadReceive();
 
     app.MapGet("/ping", () => Results.Ok());
 

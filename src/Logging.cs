@@ -3,10 +3,12 @@ using System.Collections.Immutable;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using OpenTelemetry.Exporter;
 using OpenTelemetry.Logs;
 using OpenTelemetry.Resources;
+using Speckle.Desktop.Services.Utils;
 
 namespace Speckle.Desktop.Services;
 
@@ -18,6 +20,14 @@ internal static class Logging
   {
     { "X-Seq-ApiKey", "<SEQ_API_KEY>" },
   }.ToImmutableDictionary();
+
+  public static IServiceCollection AddSpeckleLogging(this IServiceCollection services) =>
+    services.AddLogging(loggingBuilder =>
+    {
+      loggingBuilder.AddConsole();
+      loggingBuilder.AddFile(Path.Combine(Consts.LogFileFolder, "DesktopServices-{Date}.log"));
+      loggingBuilder.AddSeqDev();
+    });
 
   public static void AddSeqDev(this ILoggingBuilder loggingBuilder)
   {

@@ -85,7 +85,7 @@ public sealed class DesktopTooltip : IDisposable
     // that owns the tray. The message appears only when the check reports nothing found.
     if (!await (_serviceProvider.CheckForUpdates()).ConfigureAwait(true))
     {
-      Speckle.Desktop.Services.Messages.Show("No updates found for version: " + Application.ProductVersion);
+      Speckle.Desktop.Services.UI.Messages.Show("No updates found for version: " + Application.ProductVersion);
     }
   }
 

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Speckle.Desktop.Services.Updates.Framework;
 using Speckle.Desktop.Services.Updates.Framework.Utils;
 using Speckle.Desktop.Services.Utils;
-using Speckle.Sdk.Logging;
 
 namespace Speckle.Desktop.Services.Updates;
 

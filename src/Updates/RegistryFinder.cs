@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
-using Speckle.Sdk.Logging;
 
 namespace Speckle.Desktop.Services.Updates;
 

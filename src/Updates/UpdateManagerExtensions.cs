@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Speckle.Desktop.Services.UI;
+using Speckle.Desktop.Services.Utils;
 
 namespace Speckle.Desktop.Services.Updates;
 
@@ -13,5 +14,21 @@ public static class UpdateManagerExtensions
     var updateStipler = serviceProvider?.GetRequiredService<IUpdateProcess>();
     const bool RESTART = true;
     return updateStipler?.CheckForSelfUpdates(RESTART) ?? Task.FromResult(false);
+  }
+
+  public static IServiceCollection AddUpdateServices(this IServiceCollection services)
+  {
+    services.AddSingleton<ISettingsManager, SettingsManager>();
+    services.AddSingleton<IUIOperations, UIOperations>();
+    services.AddSingleton<IFileEx, FileEx>();
+    services.AddSingleton<IDirectoryEx, DirectoryEx>();
+    services.AddSingleton<IProcessEx, ProcessEx>();
+    services.AddSingleton<IManifestResource, ManifestResource>();
+    services.AddSingleton<IRegistryFinder, RegistryFinder>();
+    services.AddSingleton<IVersionDetermination, VersionDetermination>();
+    services.AddTransient<ILockFileManager, LockFileManager>();
+    // AREA-OPEN services.AddTransient<IUpdateChecker, UpdateChecker>();
+    services.AddTransient<IUpdateProcess, UpdateProcess>();
+    return services;
   }
 }

@@ -6,7 +6,6 @@ using Speckle.Desktop.Services.Updates.Framework.Utils;
 using Speckle.Desktop.Services.Updates.Framework.Utils.Extensions;
 using Speckle.Desktop.Services.Utils;
 using Speckle.Sdk;
-using Speckle.Sdk.Logging;
 
 namespace Speckle.Desktop.Services.Updates.Framework;
 
