@@ -10,7 +10,8 @@ public static class TestFolders
 
   /// <summary>Points the program's data folders (under ApplicationData) at a temporary folder before any test runs.</summary>
   [ModuleInitializer]
-  public static void Initialize() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+  public static void Initialize() =>
+    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
 }
 
 [CollectionDefinition("host")]
