@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts the program as its users run it: the stand-in server on 127.0.0.1:5080, then the program,
+# published for win-x64, under Wine (on Xvfb unless DISPLAY is set).
+# Needs once: apt-get install -y wine wine64 xvfb
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet publish src/Speckle.Desktop.Services.csproj -c Release -r win-x64 --self-contained -o out/app
+dotnet build stubs/Server/Server.StandIn.csproj -c Release -o out/server
+dotnet out/server/Server.StandIn.dll --urls http://127.0.0.1:5080 &
+trap 'kill $!' EXIT
+export WINEDEBUG=-all
+args=(out/app/Speckle.Desktop.Services.exe --Updates:FeedUrl=http://127.0.0.1:5080/feed/)
+if [ -n "${DISPLAY:-}" ]; then wine "${args[@]}"; else xvfb-run -a wine "${args[@]}"; fi
