@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-// AREA-OPEN using Speckle.Desktop.Services.Accounts;
+using Speckle.Desktop.Services.Accounts;
 // AREA-OPEN using Speckle.Desktop.Services.ArchicadReceive;
 // AREA-OPEN using Speckle.Desktop.Services.Downloader;
 using Speckle.Desktop.Services.Updates;
@@ -36,11 +36,11 @@ public class DesktopWebHost
     builder.Services.AddSpeckleSdk(new Sdk.Application("DesktopService", "desktopservice"), "3", "Speckle.Services", typeof(Objects.Geometry.Point).Assembly);
     // AREA-OPEN builder.Services.AddPowerBi();
 
-    // AREA-OPEN builder.Services.AddAuth();
+    builder.Services.AddAuth();
 
     builder.Services.AddSpeckleLogging();
 
-    // AREA-OPEN builder.Services.AddHostedService<AccountUpdater>();
+    builder.Services.AddHostedService<AccountUpdater>();
     // AREA-OPEN builder.Services.AddHostedService<UpdateBackgroundService>();
 
     // allow cors as the kit sdk calls from the browser
@@ -54,7 +54,7 @@ public class DesktopWebHost
     WebApplication app = builder.Build();
     app.UseCors();
     // AREA-OPEN app.MapPowerBi();
-    // AREA-OPEN app.MapAuth();
+    app.MapAuth();
     // AREA-OPEN app.MapArchicadReceive();
 
     app.MapGet("/ping", () => Results.Ok());

@@ -68,12 +68,12 @@ namespace Speckle.Sdk.Credentials
     public Account GetAccount(string id) =>
       GetAccounts().FirstOrDefault(a => a.id == id) ?? throw new SpeckleException($"Account {id} not found");
 
-    /// <summary>Adds the account, or replaces the stored one with the same id (server url and email).</summary>
+    /// <summary>Adds the account, or replaces the stored one with the same id (made from server url and email when it has none).</summary>
     public void SaveAccount(Account account)
     {
       lock (s_lock)
       {
-        account.id = Convert.ToHexString(
+        account.id = !string.IsNullOrEmpty(account.id) ? account.id : Convert.ToHexString(
           MD5.HashData(Encoding.UTF8.GetBytes(account.serverInfo.url.TrimEnd('/') + account.userInfo.email))
         );
         var accounts = GetAccounts().Where(a => a.id != account.id).ToList();

@@ -1,0 +1,3 @@
+namespace Speckle.Desktop.Services.Accounts;
+
+public record TokenExchangeServiceResponse(string Token, string TokenId);
