@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 // AREA-OPEN using Speckle.Desktop.Services.Accounts;
 // AREA-OPEN using Speckle.Desktop.Services.ArchicadReceive;
-// AREA-OPEN using Speckle.Desktop.Services.Downloader;
+using Speckle.Desktop.Services.Downloader;
 using Speckle.Desktop.Services.Updates;
 using Speckle.Sdk;
 using Speckle.Sdk.Dependencies;
@@ -34,7 +34,7 @@ public class DesktopWebHost
       x.ValidateOnBuild = false;
     });
     builder.Services.AddSpeckleSdk(new Sdk.Application("DesktopService", "desktopservice"), "3", "Speckle.Services", typeof(Objects.Geometry.Point).Assembly);
-    // AREA-OPEN builder.Services.AddPowerBi();
+    builder.Services.AddPowerBi();
 
     // AREA-OPEN builder.Services.AddAuth();
 
@@ -53,7 +53,7 @@ public class DesktopWebHost
 
     WebApplication app = builder.Build();
     app.UseCors();
-    // AREA-OPEN app.MapPowerBi();
+    app.MapPowerBi();
     // AREA-OPEN app.MapAuth();
     // AREA-OPEN app.MapArchicadReceive();
 

@@ -23,6 +23,7 @@ public static class ServiceRegistration
     services.AddSingleton<IAccountManager, AccountManager>();
     services.AddSingleton<IModelCacheManager, ModelCacheManager>();
     services.AddSingleton<ServerObjectDownloader>();
+    services.AddSingleton<SQLite.ISqLiteJsonCacheManagerFactory, SQLite.SqLiteJsonCacheManagerFactory>();
     return services;
   }
 }
