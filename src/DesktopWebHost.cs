@@ -41,7 +41,7 @@ public class DesktopWebHost
     builder.Services.AddSpeckleLogging();
 
     // AREA-OPEN builder.Services.AddHostedService<AccountUpdater>();
-    // AREA-OPEN builder.Services.AddHostedService<UpdateBackgroundService>();
+    builder.Services.AddHostedService<UpdateBackgroundService>();
 
     // allow cors as the kit sdk calls from the browser
     builder.Services.AddCors(options =>

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Speckle.Desktop.Services.UI;
+using Speckle.Desktop.Services.Updates.Framework;
 using Speckle.Desktop.Services.Utils;
 
 namespace Speckle.Desktop.Services.Updates;
@@ -27,7 +28,10 @@ public static class UpdateManagerExtensions
     services.AddSingleton<IRegistryFinder, RegistryFinder>();
     services.AddSingleton<IVersionDetermination, VersionDetermination>();
     services.AddTransient<ILockFileManager, LockFileManager>();
-    // AREA-OPEN services.AddTransient<IUpdateChecker, UpdateChecker>();
+    services.AddTransient<IUpdateChecker, UpdateChecker>();
+    services.AddTransient<IFileManager, FileManager>();
+    services.AddSingleton<IFeedResolver, FeedResolver>();
+    services.AddSingleton<IInnoSetupExecutor, InnoSetupExecutor>();
     services.AddTransient<IUpdateProcess, UpdateProcess>();
     return services;
   }

@@ -11,6 +11,7 @@ public static class StandInServer
     var app = WebApplication.CreateBuilder(args).Build();
     var data = new ServerData(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
     app.MapObjects(data);
+    app.MapFeed(data);
     return app;
   }
 

@@ -12,7 +12,7 @@ namespace Speckle.Desktop.Services.Updates.Framework;
 /// <summary>
 /// LastVersion is the version returned to callers when CanUpdate is true.
 /// </summary>
-public record CheckForUpdatesResult(IReadOnlyList<SpeckleVersion> Versions, SpeckleVersion LastVersion, bool CanUpdate);
+public record CheckForUpdatesResult(IReadOnlyList<SpeckleVersion> Versions, SpeckleVersion? LastVersion, bool CanUpdate);
 
 public readonly struct ConnectorVersion
 {
@@ -40,6 +40,9 @@ public class PackageNotFoundException : Exception
 
 public class UpdateNotPreparedException : Exception
 {
+  public UpdateNotPreparedException(SpeckleVersion version)
+    : base($"Update to version '{version}' is not prepared.") => Version = version;
+
   public SpeckleVersion Version { get; }
 }
 
