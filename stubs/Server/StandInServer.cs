@@ -12,6 +12,7 @@ public static class StandInServer
     var data = new ServerData(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
     app.MapObjects(data);
     app.MapAuth(data);
+    app.MapFeed(data);
     return app;
   }
 
