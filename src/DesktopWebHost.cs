@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 // AREA-OPEN using Speckle.Desktop.Services.Accounts;
-// AREA-OPEN using Speckle.Desktop.Services.ArchicadReceive;
+using Speckle.Desktop.Services.ArchicadReceive;
 // AREA-OPEN using Speckle.Desktop.Services.Downloader;
 using Speckle.Desktop.Services.Updates;
 using Speckle.Sdk;
@@ -50,12 +50,13 @@ public class DesktopWebHost
     });
 
     builder.Services.AddUpdateServices();
+    builder.Services.AddTransient<IHostObjectBuilder, HostObjectBuilder>();
 
     WebApplication app = builder.Build();
     app.UseCors();
     // AREA-OPEN app.MapPowerBi();
     // AREA-OPEN app.MapAuth();
-    // AREA-OPEN app.MapArchicadReceive();
+    app.MapArchicadReceive();
 
     app.MapGet("/ping", () => Results.Ok());
 

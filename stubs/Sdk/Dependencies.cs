@@ -1,6 +1,7 @@
 // Stand-in for the SDK's service registration.
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
+using Speckle.Sdk.Api;
 using Speckle.Sdk.Caching;
 using Speckle.Sdk.Credentials;
 using Speckle.Sdk.Helpers;
@@ -23,6 +24,8 @@ public static class ServiceRegistration
     services.AddSingleton<IAccountManager, AccountManager>();
     services.AddSingleton<IModelCacheManager, ModelCacheManager>();
     services.AddSingleton<ServerObjectDownloader>();
+    services.AddSingleton<IClientFactory, ClientFactory>();
+    services.AddSingleton<IOperations>(sp => new Operations(sp.GetRequiredService<ServerObjectDownloader>(), typeAssemblies));
     return services;
   }
 }
