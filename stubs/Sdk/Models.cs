@@ -16,7 +16,6 @@ namespace Speckle.Sdk.Models
     public string? applicationId { get; set; }
 
     /// <summary>A typed property of that name, else a dynamic member.</summary>
-    [JsonIgnore]
     public object? this[string key]
     {
       get => GetType().GetProperty(key) is { } p ? p.GetValue(this) : _members.GetValueOrDefault(key);
@@ -123,25 +122,18 @@ namespace Speckle.Sdk.Common
 {
   public static class Units
   {
-    public const string Millimeters = "mm";
-    public const string Centimeters = "cm";
     public const string Meters = "m";
-    public const string Kilometers = "km";
-    public const string Inches = "in";
-    public const string Feet = "ft";
-    public const string Yards = "yd";
-    public const string Miles = "mi";
 
     private static readonly Dictionary<string, double> s_inMeters = new()
     {
-      [Millimeters] = 0.001,
-      [Centimeters] = 0.01,
+      ["mm"] = 0.001,
+      ["cm"] = 0.01,
       [Meters] = 1,
-      [Kilometers] = 1000,
-      [Inches] = 0.0254,
-      [Feet] = 0.3048,
-      [Yards] = 0.9144,
-      [Miles] = 1609.344,
+      ["km"] = 1000,
+      ["in"] = 0.0254,
+      ["ft"] = 0.3048,
+      ["yd"] = 0.9144,
+      ["mi"] = 1609.344,
     };
 
     /// <summary>What a length in from is multiplied by to be in to.</summary>
