@@ -5,9 +5,12 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet publish src/Speckle.Desktop.Services.csproj -c Release -r win-x64 --self-contained -o out/app
+dotnet publish stubs/Converter/Converter.StandIn.csproj -c Release -r win-x64 --self-contained -o out/converter
 dotnet build stubs/Server/Server.StandIn.csproj -c Release -o out/server
 dotnet out/server/Server.StandIn.dll --urls http://127.0.0.1:5080 &
 trap 'kill $!' EXIT
 export WINEDEBUG=-all
+# Wine crashes the runtime when it frees dynamic methods under W^X memory mapping.
+export DOTNET_EnableWriteXorExecute=0
 args=(out/app/Speckle.Desktop.Services.exe --Updates:FeedUrl=http://127.0.0.1:5080/feed/)
 if [ -n "${DISPLAY:-}" ]; then wine "${args[@]}"; else xvfb-run -a wine "${args[@]}"; fi
