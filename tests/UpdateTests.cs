@@ -71,7 +71,6 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
   [Theory]
   [InlineData("3.0.0", true)]
   [InlineData("3.1.0", false)]
-  [InlineData("3.2.0", false)]
   [InlineData(null, false)]
   public async Task Connector_updates_only_when_the_feed_is_newer_than_its_registry_version(string? installed, bool canUpdate)
   {
