@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Speckle.Sdk;
@@ -29,17 +28,17 @@ public static class PowerBiExtensions
   {
     app.MapPost(
       "/download",
-      (DownloadRequest request, bool? asArray, HttpContext context, IDownloadProcess process, IJsonTransmitterFactory factory, ILogger<DownloadProcess> logger) =>
+      (DownloadRequest request, IDownloadProcess process, IJsonTransmitterFactory factory, ILogger<DownloadProcess> logger, bool asArray = true) =>
         Answer(async () =>
         {
           var (root, ids) = await Download(request, process, logger);
           var transmitter = factory.Create(request.ProjectId);
-          return Stream(context, asArray ?? true, stream => transmitter.Transmit(asArray ?? true, root, ids, stream));
+          return Stream(asArray, stream => transmitter.Transmit(asArray, root, ids, stream));
         })
     );
     app.MapPost(
       "/download/multiple",
-      (List<DownloadRequest> requests, HttpContext context, IDownloadProcess process, IJsonTransmitterFactory factory, ILogger<DownloadProcess> logger) =>
+      (List<DownloadRequest> requests, IDownloadProcess process, IJsonTransmitterFactory factory, ILogger<DownloadProcess> logger) =>
         Answer(async () =>
         {
           var results = new List<(Json, IReadOnlyCollection<Id>)>();
@@ -49,7 +48,7 @@ public static class PowerBiExtensions
           }
           // One transmitter reads all the children, so the roots are of the first request's project.
           var transmitter = factory.Create(requests[0].ProjectId);
-          return Stream(context, true, stream => transmitter.TransmitMultiple(results, stream));
+          return Stream(true, stream => transmitter.TransmitMultiple(results, stream));
         })
     );
     app.MapGet(
@@ -64,12 +63,12 @@ public static class PowerBiExtensions
     );
     app.MapGet(
       "/download/{objectId}/cached",
-      (string objectId, bool? asArray, HttpContext context, IDownloadProcess process, IJsonTransmitterFactory factory) =>
+      (string objectId, IDownloadProcess process, IJsonTransmitterFactory factory, bool asArray = true) =>
         Answer(async () =>
         {
           var (root, ids) = await process.GetCachedData(objectId);
           var transmitter = factory.Create(process.GetProjectIdByRootObjectId(objectId));
-          return Stream(context, asArray ?? true, stream => transmitter.Transmit(asArray ?? true, root, ids, stream));
+          return Stream(asArray, stream => transmitter.Transmit(asArray, root, ids, stream));
         })
     );
     app.MapGet(
@@ -113,10 +112,6 @@ public static class PowerBiExtensions
     }
   }
 
-  private static IResult Stream(HttpContext context, bool asArray, Func<Stream, Task> transmit)
-  {
-    // The JSON writer writes synchronously into its text writer, which flushes to the response when full.
-    context.Features.GetRequiredFeature<IHttpBodyControlFeature>().AllowSynchronousIO = true;
-    return Results.Stream(transmit, asArray ? "application/json" : "application/x-ndjson");
-  }
+  private static IResult Stream(bool asArray, Func<Stream, Task> transmit) =>
+    Results.Stream(transmit, asArray ? "application/json" : "application/x-ndjson");
 }
