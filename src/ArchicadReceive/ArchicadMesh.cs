@@ -33,13 +33,14 @@ public sealed class ArchicadMesh
       {
         int start = mesh.faces[i + 1 + j];
         int end = mesh.faces[i + 1 + (j + 1) % count];
-        if (edgeIndices.TryGetValue((Math.Min(start, end), Math.Max(start, end)), out int index))
+        (int, int) key = (Math.Min(start, end), Math.Max(start, end));
+        if (edgeIndices.TryGetValue(key, out int index))
         {
           _edges[index].Count++;
         }
         else
         {
-          index = edgeIndices[(Math.Min(start, end), Math.Max(start, end))] = _edges.Count;
+          index = edgeIndices[key] = _edges.Count;
           _edges.Add(new ArchicadEdge(start, end));
         }
         polygon.Add(_edges[index].Start == start ? index + 1 : -(index + 1));
