@@ -24,8 +24,8 @@ public class PowerBiTests(HostFixture host)
         var o = new JObject { ["id"] = ids[i], ["name"] = $"object {i}" };
         if (i < ids.Length - 1)
         {
-          o["child"] = new JObject { ["referencedId"] = ids[i + 1] };
-          o["__closure"] = new JObject(ids.Skip(i + 1).Select((c, d) => new JProperty(c, d + 1)));
+          o["child"] = new JObject { ["type"] = "reference", ["id"] = ids[i + 1] };
+          o["children"] = new JArray(ids.Skip(i + 1));
         }
         objects.Add(o);
       }

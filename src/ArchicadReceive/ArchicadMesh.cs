@@ -26,8 +26,7 @@ public sealed class ArchicadMesh
     Dictionary<(int, int), int> edgeIndices = [];
     for (int i = 0; i < mesh.faces.Count; )
     {
-      // Counts 0 and 1 stand for triangles and quads.
-      int count = mesh.faces[i] < 3 ? mesh.faces[i] + 3 : mesh.faces[i];
+      int count = mesh.faces[i];
       List<int> polygon = [];
       for (int j = 0; j < count; j++)
       {

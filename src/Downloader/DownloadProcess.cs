@@ -34,7 +34,7 @@ public sealed class DownloadProcess(
       if (root is null)
       {
         root = await downloader.DownloadRoot(url, projectId, objectId, authorizationToken);
-        var missing = ServerObjectDownloader.GetClosureIds(root).Where(id => !cache.HasObject(id)).ToList();
+        var missing = ServerObjectDownloader.GetChildIds(root).Where(id => !cache.HasObject(id)).ToList();
         logger.LogInformation("Downloading {count} objects of {objectId}", missing.Count, objectId);
         cache.SaveObjects(await downloader.DownloadObjects(url, projectId, missing, authorizationToken));
         // The root is saved last, so a cached root always has its children cached.
@@ -74,5 +74,5 @@ public sealed class DownloadProcess(
   public void Dispose() => _lock.Dispose();
 
   private static (Json Root, IReadOnlyCollection<Id> Ids) ToResult(string root) =>
-    (new Json(root), ServerObjectDownloader.GetClosureIds(root).Select(id => new Id(id)).ToList());
+    (new Json(root), ServerObjectDownloader.GetChildIds(root).Select(id => new Id(id)).ToList());
 }

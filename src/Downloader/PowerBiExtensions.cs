@@ -58,7 +58,7 @@ public static class PowerBiExtensions
         var root = cacheFactory.CreateFromStream(projectId).GetObject(objectId);
         return root is null
           ? new PreGetObjects(false, null)
-          : new PreGetObjects(true, ServerObjectDownloader.GetClosureIds(root).Count + 1);
+          : new PreGetObjects(true, ServerObjectDownloader.GetChildIds(root).Count + 1);
       }
     );
     app.MapGet(

@@ -41,7 +41,7 @@ public interface IOperations
   Task<Base> Receive2(Uri server, string projectId, string objectId, string? token, CancellationToken cancellationToken = default);
 }
 
-/// <summary>Object types are found by the last name of their speckle_type, among typeAssemblies' Base types.</summary>
+/// <summary>Object types are found by their type name, among typeAssemblies' Base types.</summary>
 public sealed class Operations(ServerObjectDownloader downloader, IEnumerable<Assembly> typeAssemblies) : IOperations
 {
   private readonly Dictionary<string, Type> _types = typeAssemblies
@@ -52,21 +52,21 @@ public sealed class Operations(ServerObjectDownloader downloader, IEnumerable<As
   public async Task<Base> Receive2(Uri server, string projectId, string objectId, string? token, CancellationToken cancellationToken = default)
   {
     string root = await downloader.DownloadRoot(server, projectId, objectId, token).ConfigureAwait(false);
-    var children = await downloader.DownloadObjects(server, projectId, ServerObjectDownloader.GetClosureIds(root), token).ConfigureAwait(false);
+    var children = await downloader.DownloadObjects(server, projectId, ServerObjectDownloader.GetChildIds(root), token).ConfigureAwait(false);
     return new Reader(_types, children.ToDictionary(c => c.Id, c => c.Json)).Read(JObject.Parse(root));
   }
 
-  /// <summary>Children are referenced as {"speckle_type": "reference", "referencedId": id}.</summary>
+  /// <summary>Children are referenced as {"type": "reference", "id": id}.</summary>
   private sealed class Reader(Dictionary<string, Type> types, Dictionary<string, string> children)
   {
     private readonly Dictionary<string, Base> _read = [];
 
     public Base Read(JObject json)
     {
-      string speckleType = (string?)json["speckle_type"] ?? string.Empty;
-      if (speckleType == "reference")
+      string typeName = (string?)json["type"] ?? string.Empty;
+      if (typeName == "reference")
       {
-        string id = (string)json["referencedId"]!;
+        string id = (string)json["id"]!;
         if (!_read.TryGetValue(id, out Base? child))
         {
           child = _read[id] = Read(JObject.Parse(children.TryGetValue(id, out var childJson) ? childJson : throw new SpeckleException($"Object {id} was not received")));
@@ -74,20 +74,18 @@ public sealed class Operations(ServerObjectDownloader downloader, IEnumerable<As
         return child;
       }
 
-      string? typeName = speckleType.Split(':').Select(t => t[(t.LastIndexOf('.') + 1)..]).LastOrDefault(types.ContainsKey);
-      Type type = typeName is null ? typeof(Base) : types[typeName];
+      Type type = types.GetValueOrDefault(typeName, typeof(Base));
       Base result = (Base)Activator.CreateInstance(type)!;
       foreach (var (name, value) in json)
       {
-        string key = name.TrimStart('@');
-        result[key] = ReadValue(value!, type.GetProperty(key) is { CanWrite: true } p ? p.PropertyType : typeof(object));
+        result[name] = ReadValue(value!, type.GetProperty(name) is { CanWrite: true } p ? p.PropertyType : typeof(object));
       }
       return result;
     }
 
     private object? ReadValue(JToken token, Type type)
     {
-      if (token is JObject obj && obj["speckle_type"] is not null)
+      if (token is JObject obj && obj["type"] is not null)
       {
         return Read(obj);
       }

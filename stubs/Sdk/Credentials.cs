@@ -35,7 +35,7 @@ namespace Speckle.Sdk.Credentials
     public UserInfo userInfo { get; set; } = new();
 
     public string GetHashedEmail() =>
-      "@" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(userInfo.email?.ToLowerInvariant() ?? string.Empty)));
+      Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(userInfo.email?.ToLowerInvariant() ?? string.Empty)));
   }
 
   public interface IAccountManager
@@ -74,7 +74,7 @@ namespace Speckle.Sdk.Credentials
       lock (s_lock)
       {
         account.id = !string.IsNullOrEmpty(account.id) ? account.id : Convert.ToHexString(
-          MD5.HashData(Encoding.UTF8.GetBytes(account.serverInfo.url.TrimEnd('/') + account.userInfo.email))
+          SHA256.HashData(Encoding.UTF8.GetBytes(account.serverInfo.url.TrimEnd('/') + account.userInfo.email))
         );
         var accounts = GetAccounts().Where(a => a.id != account.id).ToList();
         account.isDefault = account.isDefault || !accounts.Any(a => a.isDefault);

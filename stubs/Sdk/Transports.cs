@@ -1,7 +1,8 @@
 // Stand-in for the SDK's server transport: fetches a root object, then the children named in its
-// __closure, from the server's object routes.
+// children list, from the server's object routes.
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Speckle.Sdk.Helpers;
 
@@ -12,7 +13,7 @@ public sealed class ServerObjectDownloader(ISpeckleHttp speckleHttp)
   public async Task<string> DownloadRoot(Uri server, string projectId, string objectId, string? token)
   {
     using var client = CreateClient(token);
-    using var response = await client.GetAsync(new Uri(server, $"/objects/{projectId}/{objectId}/single"));
+    using var response = await client.GetAsync(new Uri(server, $"/projects/{projectId}/objects/{objectId}"));
     var body = await response.Content.ReadAsStringAsync();
     return response.IsSuccessStatusCode ? body : throw new SpeckleException($"Could not get object {objectId}: {(int)response.StatusCode} {body}");
   }
@@ -30,17 +31,17 @@ public sealed class ServerObjectDownloader(ISpeckleHttp speckleHttp)
       return [];
     }
     using var client = CreateClient(token);
-    using var response = await client.PostAsJsonAsync(new Uri(server, $"/api/getobjects/{projectId}"), new { objects = ids });
+    using var response = await client.PostAsJsonAsync(new Uri(server, $"/projects/{projectId}/objects"), ids);
     var body = await response.Content.ReadAsStringAsync();
     if (!response.IsSuccessStatusCode)
     {
       throw new SpeckleException($"Could not get objects of {projectId}: {(int)response.StatusCode} {body}");
     }
-    return body.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => line.Split('\t', 2)).Select(p => (p[0], p[1])).ToList();
+    return JArray.Parse(body).Select(o => ((string)o["id"]!, o.ToString(Formatting.None))).ToList();
   }
 
-  public static IReadOnlyList<string> GetClosureIds(string json) =>
-    (JObject.Parse(json)["__closure"] as JObject)?.Properties().Select(p => p.Name).ToList() ?? [];
+  /// <summary>The ids of all the objects below this one.</summary>
+  public static IReadOnlyList<string> GetChildIds(string json) => JObject.Parse(json)["children"]?.ToObject<List<string>>() ?? [];
 
   private HttpClient CreateClient(string? token)
   {

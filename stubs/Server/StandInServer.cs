@@ -3,6 +3,7 @@
 using System.Collections.Concurrent;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Mvc;
 
 public static class StandInServer
 {
@@ -19,31 +20,29 @@ public static class StandInServer
   private static void MapObjects(this WebApplication app, ServerData data)
   {
     app.MapGet(
-      "/objects/{projectId}/{objectId}/single",
+      "/projects/{projectId}/objects/{objectId}",
       (string projectId, string objectId, HttpRequest request) =>
         !data.CanRead(request, projectId) ? Results.Unauthorized()
         : data.Objects(projectId).TryGetValue(objectId, out var json) ? Results.Text(json, "application/json")
         : Results.NotFound($"Object {objectId} not found")
     );
     app.MapPost(
-      "/api/getobjects/{projectId}",
-      (string projectId, HttpRequest request, ObjectsRequest body) =>
+      "/projects/{projectId}/objects",
+      (string projectId, HttpRequest request, [FromBody] string[] ids) =>
       {
         if (!data.CanRead(request, projectId))
         {
           return Results.Unauthorized();
         }
         var objects = data.Objects(projectId);
-        var missing = body.objects.FirstOrDefault(id => !objects.ContainsKey(id));
+        var missing = ids.FirstOrDefault(id => !objects.ContainsKey(id));
         return missing is not null
           ? Results.NotFound($"Object {missing} not found")
-          : Results.Text(string.Concat(body.objects.Select(id => $"{id}\t{objects[id]}\n")), "text/plain");
+          : Results.Text($"[{string.Join(",", ids.Select(id => objects[id]))}]", "application/json");
       }
     );
   }
 }
-
-public record ObjectsRequest(IReadOnlyList<string> objects);
 
 public record ApiToken(string ProjectId, IReadOnlyList<string> Scopes);
 
