@@ -7,6 +7,9 @@ cd "$(dirname "$0")"
 dotnet publish src/Speckle.Desktop.Services.csproj -c Release -r win-x64 --self-contained -o out/app
 dotnet publish stubs/Converter/Converter.StandIn.csproj -c Release -r win-x64 --self-contained -o out/converter
 dotnet build stubs/Server/Server.StandIn.csproj -c Release -o out/server
+# The update package that the stand-in feed lists, among the files that the stand-in server serves.
+dotnet publish stubs/Setup/Setup.StandIn.csproj -c Release -r win-x64 --self-contained -p:PublishSingleFile=true \
+  -p:EnableCompressionInSingleFile=true -o out/server/data/feed/packages
 dotnet out/server/Server.StandIn.dll --urls http://127.0.0.1:5080 &
 trap 'kill $!' EXIT
 export WINEDEBUG=-all

@@ -11,13 +11,13 @@ using Speckle.Desktop.Services.Utils;
 namespace DesktopServices.Tests;
 
 /// <summary>The update services as AddUpdateServices registers them, on the stand-in feed (2.9.0, 3.1.0, 3.2.0-beta.1),
-/// with a recording IProcessEx so that nothing is started and the test run does not exit.</summary>
+/// with a recording IProcessEx and IInnoSetupExecutor so that nothing is started and the test run does not exit.</summary>
 [Collection("host")]
 public sealed class UpdateTests(HostFixture host) : IDisposable
 {
   private readonly string? _savedSettings = File.Exists(Consts.SettingsFile) ? File.ReadAllText(Consts.SettingsFile) : null;
   private readonly Recorder _recorder = new();
-  private readonly bool _cleared = Clear();
+  private readonly bool _cleared = Clear(host);
 
   private static readonly SpeckleVersion s_version = SpeckleVersion.Parse("3.1.0");
   private static readonly string s_folder = Path.Combine(Consts.DesktopUpdateFolder, "3.1.0");
@@ -45,10 +45,10 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     using var services = Services(enabled: true);
     Assert.True(await services.CheckForUpdates()!);
 
-    Assert.Contains($"/DIR={s_folder}", File.ReadAllText(Path.Combine(s_folder, "setup-arguments.txt")));
-    Assert.False(File.Exists(s_folder + ".cmd"));
+    Assert.Equal(("desktop-services", "package", s_folder), Assert.Single(_recorder.Extracted));
+    Assert.False(File.Exists(s_folder + ".exe"));
     var updater = Path.Combine(Consts.DesktopUpdateFolder, "Speckle.Updater.cmd");
-    Assert.Contains("updater-arguments.txt", File.ReadAllText(updater));
+    Assert.True(File.Exists(updater));
     var (path, arguments) = Assert.Single(_recorder.Opened);
     var parts = arguments.Split('"');
     Assert.Equal([updater, Consts.AssemblyMetadata.FilePath, s_folder, "True"], [path, parts[1], parts[3], parts[5]]);
@@ -88,10 +88,9 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     var checker = services.GetRequiredService<IUpdateChecker>();
     await checker.CheckForUpdatesAsync("desktop-services", "stable");
     Assert.True(await checker.PrepareUpdateAsync("desktop-services", s_version));
-    File.Delete(Path.Combine(s_folder, "payload.txt"));
 
     Assert.True(await services.GetRequiredService<IUpdateChecker>().PrepareUpdateAsync("desktop-services", s_version));
-    Assert.False(File.Exists(Path.Combine(s_folder, "payload.txt")));
+    Assert.Single(_recorder.Extracted);
     Assert.Contains("Already prepared... 3.1.0", _recorder.Lines);
   }
 
@@ -113,6 +112,7 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     var feedUrl = new Dictionary<string, string?> { ["Updates:FeedUrl"] = $"{host.ServerUrl}feed/" };
     services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(feedUrl).Build());
     services.AddSingleton<IProcessEx>(_recorder);
+    services.AddSingleton<IInnoSetupExecutor>(_recorder);
     if (registryFinder is not null)
     {
       services.AddSingleton(registryFinder);
@@ -122,12 +122,15 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     return provider;
   }
 
-  private static bool Clear()
+  /// <summary>Empties the update folder and puts the feed's package on the stand-in server.</summary>
+  private static bool Clear(HostFixture host)
   {
     if (Directory.Exists(Consts.DesktopUpdateFolder))
     {
       Directory.Delete(Consts.DesktopUpdateFolder, true);
     }
+    var packages = Directory.CreateDirectory(Path.Combine(host.DataFolder, "feed", "packages")).FullName;
+    File.WriteAllText(Path.Combine(packages, "Setup.StandIn.exe"), "package");
     return true;
   }
 
@@ -150,10 +153,11 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     public SpeckleVersion GetCurrentVersionForSlug(Slug slug) => version is null ? null! : SpeckleVersion.Parse(version);
   }
 
-  private sealed class Recorder : ILoggerProvider, ILogger, IProcessEx
+  private sealed class Recorder : ILoggerProvider, ILogger, IProcessEx, IInnoSetupExecutor
   {
     public List<string> Lines { get; } = [];
     public List<(string Path, string Arguments)> Opened { get; } = [];
+    public List<(string Slug, string Package, string Folder)> Extracted { get; } = [];
     public bool Exited { get; private set; }
 
     public ILogger CreateLogger(string categoryName) => this;
@@ -175,6 +179,12 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     public void Open(string path) => Opened.Add((path, ""));
 
     public void Open(string path, string arguments, string verb) => Opened.Add((path, arguments));
+
+    public Task ExtractPackageAsync(string slug, string sourceFilePath, string destDirPath, IProgress<double>? progress, CancellationToken cancellationToken)
+    {
+      Extracted.Add((slug, File.ReadAllText(sourceFilePath), destDirPath));
+      return Task.CompletedTask;
+    }
 
     public void Dispose() { }
   }

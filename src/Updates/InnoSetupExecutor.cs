@@ -3,8 +3,7 @@ using System.Diagnostics;
 namespace Speckle.Desktop.Services.Updates;
 
 /// <summary>
-/// Runs the package, an Inno Setup installer, silently into the folder and waits for it. Elsewhere than on
-/// Windows (the tests) the package is a script, run by sh.
+/// Runs the package, an Inno Setup installer, silently into the folder and waits for it.
 /// </summary>
 public sealed class InnoSetupExecutor : IInnoSetupExecutor
 {
@@ -17,10 +16,7 @@ public sealed class InnoSetupExecutor : IInnoSetupExecutor
   )
   {
     var arguments = $"/VERYSILENT /SUPPRESSMSGBOXES /NORESTART /DIR=\"{destDirPath}\"";
-    var startInfo = OperatingSystem.IsWindows()
-      ? new ProcessStartInfo(sourceFilePath, arguments)
-      : new ProcessStartInfo("/bin/sh", $"\"{sourceFilePath}\" {arguments}");
-    startInfo.CreateNoWindow = true;
+    var startInfo = new ProcessStartInfo(sourceFilePath, arguments) { CreateNoWindow = true };
 
     using var process = Process.Start(startInfo)!;
     await process.WaitForExitAsync(cancellationToken);

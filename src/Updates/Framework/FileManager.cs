@@ -155,8 +155,7 @@ public sealed class FileManager : IFileManager
     }
   }
 
-  // Saved as .cmd: Windows starts an installer program whatever its file name, and a script by this name only.
-  private static string GetPackageFilePath(SpeckleVersion version) => Path.Combine(Consts.DesktopUpdateFolder, $"{version}.cmd");
+  private static string GetPackageFilePath(SpeckleVersion version) => Path.Combine(Consts.DesktopUpdateFolder, $"{version}.exe");
 
   private static string GetPackageContentDirPath(SpeckleVersion version) => Path.Combine(Consts.DesktopUpdateFolder, version.ToString());
 
