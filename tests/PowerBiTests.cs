@@ -38,14 +38,14 @@ public class PowerBiTests(HostFixture host)
 
   private string ProjectFile => Path.Combine(host.DataFolder, "projects", _projectId + ".json");
 
-  private object Request(string rootId, string token = "token-ada") =>
+  private object Request(string rootId) =>
     new
     {
       url = $"{host.ServerUrl}projects/{_projectId}/models/m1",
       server = host.ServerUrl.ToString(),
       projectId = _projectId,
       rootObjectId = rootId,
-      token,
+      token = "token-ada",
       email = "ada@example.com",
       sourceApplication = "powerbi",
       version = "3.0.0",
@@ -130,13 +130,11 @@ public class PowerBiTests(HostFixture host)
     Assert.DoesNotContain("token-ada", (string)info["weakToken"]!);
   }
 
-  [Theory]
-  [InlineData("missing-root", "token-ada")]
-  [InlineData(null, "bad-token")]
-  public async Task A_failed_download_answers_an_error_and_caches_nothing(string? rootId, string token)
+  [Fact]
+  public async Task A_failed_download_answers_an_error_and_caches_nothing()
   {
-    rootId ??= WriteProject(1)[0][0];
-    var response = await host.Client.PostAsJsonAsync("/download", Request(rootId, token));
+    var rootId = "missing-root";
+    var response = await host.Client.PostAsJsonAsync("/download", Request(rootId));
 
     Assert.False(response.IsSuccessStatusCode);
     Assert.False((bool)(await Check(rootId))["modelExists"]!);

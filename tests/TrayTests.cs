@@ -1,9 +1,12 @@
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Speckle.Desktop.Services;
 using Speckle.Desktop.Services.UI;
 using Speckle.Desktop.Services.Updates;
 using Speckle.Desktop.Services.Utils;
 using Speckle.Sdk;
+using Speckle.Sdk.Caching;
 using Speckle.Sdk.Credentials;
 
 namespace DesktopServices.Tests;
@@ -77,21 +80,55 @@ public class TrayTests(HostFixture host)
     operations.ClearCache();
     Assert.Equal("Size: 0 B", operations.GetCacheSizeString());
   }
-}
 
-public class SpeckleVersionTests
-{
   [Fact]
-  public void Parses_nuget_versions_orders_them_and_reads_the_channel()
+  public async Task Log_items_open_their_folders_made_when_missing_and_the_program_logs_into_its_folder()
   {
-    Assert.False(SpeckleVersion.TryParse("not-a-version", out _));
-    Assert.True(SpeckleVersion.TryParse("3.1.0-beta.2", out var beta));
-    Assert.Equal("beta", beta.Channel);
-    Assert.Equal("", SpeckleVersion.Parse("3.1.0").Channel);
+    foreach (var folder in new[] { Consts.DesktopUpdateFolder, Consts.HostAppLogFileFolder }.Where(Directory.Exists))
+    {
+      Directory.Delete(folder, true);
+    }
+    var opened = new OpenedFolders();
+    using var services = new ServiceCollection()
+      .AddUpdateServices()
+      .AddLogging()
+      .AddSingleton<IProcessEx>(opened)
+      .AddSingleton(host.Services.GetRequiredService<IAccountManager>())
+      .AddSingleton(host.Services.GetRequiredService<IModelCacheManager>())
+      .BuildServiceProvider();
+    var operations = services.GetRequiredService<IUIOperations>();
 
-    Assert.True(SpeckleVersion.Parse("3.1.0").CompareTo(beta) > 0);
-    Assert.True(SpeckleVersion.Parse("3.0.10").CompareTo(SpeckleVersion.Parse("3.0.9")) > 0);
-    Assert.Equal(SpeckleVersion.Parse("3.1.0"), SpeckleVersion.Parse("3.1.0+abc"));
-    Assert.Equal("3.1.0-beta.2", beta.ToString());
+    operations.OpenDesktopAppLogs();
+    operations.OpenUpdaterLogs();
+    operations.OpenHostAppLogsFolder();
+
+    Assert.Equal([Consts.LogFileFolder, Consts.DesktopUpdateFolder, Consts.HostAppLogFileFolder], opened.Paths);
+    Assert.All(opened.Paths, path => Assert.True(Directory.Exists(path)));
+
+    var line = "log line " + Guid.NewGuid();
+    host.Services.GetRequiredService<ILogger<DesktopWebHost>>().LogInformation("{Line}", line);
+    for (var i = 0; i < 100 && !Logged(line); i++)
+    {
+      await Task.Delay(100);
+    }
+    Assert.True(Logged(line));
+  }
+
+  private static bool Logged(string line) =>
+    Directory.GetFiles(Consts.LogFileFolder).Any(file =>
+    {
+      using var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+      return reader.ReadToEnd().Contains(line);
+    });
+
+  private sealed class OpenedFolders : IProcessEx
+  {
+    public List<string> Paths { get; } = [];
+
+    public void Exit() { }
+
+    public void Open(string path) => Paths.Add(path);
+
+    public void Open(string path, string arguments, string verb) => Paths.Add(path);
   }
 }

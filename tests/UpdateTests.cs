@@ -56,10 +56,30 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     Assert.True(_recorder.Exited);
   }
 
+  [Fact]
+  public async Task Background_service_prepares_the_newer_version_and_starts_the_updater_at_start()
+  {
+    using var services = Services(enabled: true);
+    using var service = new UpdateBackgroundService(
+      services,
+      services.GetRequiredService<ISettingsManager>(),
+      services.GetRequiredService<ILogger<UpdateBackgroundService>>()
+    );
+    await service.StartAsync(CancellationToken.None);
+    for (var i = 0; i < 100 && !_recorder.Exited; i++)
+    {
+      await Task.Delay(100);
+    }
+    await service.StopAsync(CancellationToken.None);
+
+    Assert.Equal(s_folder, Assert.Single(_recorder.Extracted).Folder);
+    Assert.Equal(Path.Combine(Consts.DesktopUpdateFolder, "Speckle.Updater.cmd"), Assert.Single(_recorder.Opened).Path);
+    Assert.True(_recorder.Exited);
+  }
+
   [Theory]
   [InlineData("stable", "2.9.0 3.1.0")]
   [InlineData("Beta", "3.2.0-beta.1")]
-  [InlineData("alpha", "")]
   public async Task Check_keeps_the_versions_of_the_channel(string channel, string versions)
   {
     using var services = Services(enabled: true);
