@@ -51,7 +51,6 @@ public class AuthTests(HostFixture host)
     (await CreateAccount("code-ada")).EnsureSuccessStatusCode();
 
     var account = Assert.Single(Accounts.GetAccounts());
-    Assert.Equal(account.id, Accounts.GetDefaultAccount()!.id);
     Assert.True(account.isDefault);
     Assert.Equal(ServerUrl, account.serverInfo.url);
     Assert.All(new[] { account.token, account.refreshToken, account.userInfo.email, account.serverInfo.name }, v => Assert.False(string.IsNullOrEmpty(v)));

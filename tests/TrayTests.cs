@@ -88,7 +88,7 @@ public class TrayTests(HostFixture host)
     {
       Directory.Delete(folder, true);
     }
-    var opened = new OpenedFolders();
+    var opened = new UpdateTests.Recorder();
     using var services = new ServiceCollection()
       .AddUpdateServices()
       .AddLogging()
@@ -102,8 +102,9 @@ public class TrayTests(HostFixture host)
     operations.OpenUpdaterLogs();
     operations.OpenHostAppLogsFolder();
 
-    Assert.Equal([Consts.LogFileFolder, Consts.DesktopUpdateFolder, Consts.HostAppLogFileFolder], opened.Paths);
-    Assert.All(opened.Paths, path => Assert.True(Directory.Exists(path)));
+    var paths = opened.Opened.Select(o => o.Path).ToList();
+    Assert.Equal([Consts.LogFileFolder, Consts.DesktopUpdateFolder, Consts.HostAppLogFileFolder], paths);
+    Assert.All(paths, path => Assert.True(Directory.Exists(path)));
 
     var line = "log line " + Guid.NewGuid();
     host.Services.GetRequiredService<ILogger<DesktopWebHost>>().LogInformation("{Line}", line);
@@ -120,15 +121,4 @@ public class TrayTests(HostFixture host)
       using var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
       return reader.ReadToEnd().Contains(line);
     });
-
-  private sealed class OpenedFolders : IProcessEx
-  {
-    public List<string> Paths { get; } = [];
-
-    public void Exit() { }
-
-    public void Open(string path) => Paths.Add(path);
-
-    public void Open(string path, string arguments, string verb) => Paths.Add(path);
-  }
 }

@@ -21,6 +21,7 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
 
   private static readonly SpeckleVersion s_version = SpeckleVersion.Parse("3.1.0");
   private static readonly string s_folder = Path.Combine(Consts.DesktopUpdateFolder, "3.1.0");
+  private static readonly string s_updater = Path.Combine(Consts.DesktopUpdateFolder, "Speckle.Updater.cmd");
 
   [Fact]
   public async Task Disabled_update_finds_nothing_and_says_so()
@@ -47,11 +48,10 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
 
     Assert.Equal(("desktop-services", "package", s_folder), Assert.Single(_recorder.Extracted));
     Assert.False(File.Exists(s_folder + ".exe"));
-    var updater = Path.Combine(Consts.DesktopUpdateFolder, "Speckle.Updater.cmd");
-    Assert.True(File.Exists(updater));
+    Assert.True(File.Exists(s_updater));
     var (path, arguments) = Assert.Single(_recorder.Opened);
     var parts = arguments.Split('"');
-    Assert.Equal([updater, Consts.AssemblyMetadata.FilePath, s_folder, "True"], [path, parts[1], parts[3], parts[5]]);
+    Assert.Equal([s_updater, Consts.AssemblyMetadata.FilePath, s_folder, "True"], [path, parts[1], parts[3], parts[5]]);
     Assert.EndsWith(Encoding.UTF8.GetString(Convert.FromBase64String(parts[7])), Environment.CommandLine);
     Assert.True(_recorder.Exited);
   }
@@ -73,7 +73,7 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     await service.StopAsync(CancellationToken.None);
 
     Assert.Equal(s_folder, Assert.Single(_recorder.Extracted).Folder);
-    Assert.Equal(Path.Combine(Consts.DesktopUpdateFolder, "Speckle.Updater.cmd"), Assert.Single(_recorder.Opened).Path);
+    Assert.Equal(s_updater, Assert.Single(_recorder.Opened).Path);
     Assert.True(_recorder.Exited);
   }
 
@@ -173,7 +173,8 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     public SpeckleVersion GetCurrentVersionForSlug(Slug slug) => version is null ? null! : SpeckleVersion.Parse(version);
   }
 
-  private sealed class Recorder : ILoggerProvider, ILogger, IProcessEx, IInnoSetupExecutor
+  /// <summary>Records log lines, opened paths, the exit and package extractions.</summary>
+  internal sealed class Recorder : ILoggerProvider, ILogger, IProcessEx, IInnoSetupExecutor
   {
     public List<string> Lines { get; } = [];
     public List<(string Path, string Arguments)> Opened { get; } = [];
