@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Speckle.Desktop.Services.ArchicadReceive;
 using Speckle.DoubleNumerics;
 using Speckle.Objects.Geometry;
@@ -62,7 +63,7 @@ public class ArchicadRuleTests
 
   private static async Task<string[]> Build(Collection root)
   {
-    string folder = await new HostObjectBuilder().Build(root, Converter, CancellationToken.None);
+    string folder = await new HostObjectBuilder(NullLogger<HostObjectBuilder>.Instance).Build(root, Converter, CancellationToken.None);
     return Directory.GetFiles(folder, "*.gdl").Select(File.ReadAllText).ToArray();
   }
 

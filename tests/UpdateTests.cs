@@ -43,12 +43,15 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
   [Fact]
   public async Task Newer_version_is_prepared_and_the_updater_started_before_exit()
   {
+    Directory.CreateDirectory(Consts.DesktopUpdateFolder);
+    File.WriteAllText(s_updater, new string('x', 10000));
     using var services = Services(enabled: true);
     Assert.True(await services.CheckForUpdates()!);
 
     Assert.Equal(("desktop-services", "package", s_folder), Assert.Single(_recorder.Extracted));
     Assert.False(File.Exists(s_folder + ".exe"));
-    Assert.True(File.Exists(s_updater));
+    using var updater = typeof(UpdateProcess).Assembly.GetManifestResourceStream("Speckle.Desktop.Services.Updater.cmd")!;
+    Assert.Equal(updater.Length, new FileInfo(s_updater).Length);
     var (path, arguments) = Assert.Single(_recorder.Opened);
     var parts = arguments.Split('"');
     Assert.Equal([s_updater, Consts.AssemblyMetadata.FilePath, s_folder, "True"], [path, parts[1], parts[3], parts[5]]);
@@ -75,6 +78,26 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     Assert.Equal(s_folder, Assert.Single(_recorder.Extracted).Folder);
     Assert.Equal(s_updater, Assert.Single(_recorder.Opened).Path);
     Assert.True(_recorder.Exited);
+  }
+
+  [Fact]
+  public async Task Background_service_logs_a_failed_check_and_keeps_running()
+  {
+    using var services = Services(enabled: true, feedUrl: "http://127.0.0.1:1/feed/");
+    using var service = new UpdateBackgroundService(
+      services,
+      services.GetRequiredService<ISettingsManager>(),
+      services.GetRequiredService<ILogger<UpdateBackgroundService>>()
+    );
+    await service.StartAsync(CancellationToken.None);
+    for (var i = 0; i < 100 && !service.ExecuteTask!.IsCompleted && !_recorder.Lines.Contains("Could not check for updates"); i++)
+    {
+      await Task.Delay(100);
+    }
+
+    Assert.False(service.ExecuteTask!.IsCompleted);
+    Assert.Contains("Could not check for updates", _recorder.Lines);
+    await service.StopAsync(CancellationToken.None);
   }
 
   [Theory]
@@ -126,11 +149,11 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
     await Assert.ThrowsAsync<LockFileNotAcquiredException>(() => services.GetRequiredService<IFileManager>().PrepareUpdateAsync("desktop-services", s_version));
   }
 
-  private ServiceProvider Services(bool enabled, string? channel = null, IRegistryFinder? registryFinder = null)
+  private ServiceProvider Services(bool enabled, string? channel = null, IRegistryFinder? registryFinder = null, string? feedUrl = null)
   {
     var services = new ServiceCollection().AddUpdateServices().AddLogging(b => b.AddProvider(_recorder));
-    var feedUrl = new Dictionary<string, string?> { ["Updates:FeedUrl"] = $"{host.ServerUrl}feed/" };
-    services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(feedUrl).Build());
+    var feed = new Dictionary<string, string?> { ["Updates:FeedUrl"] = feedUrl ?? $"{host.ServerUrl}feed/" };
+    services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(feed).Build());
     services.AddSingleton<IProcessEx>(_recorder);
     services.AddSingleton<IInnoSetupExecutor>(_recorder);
     if (registryFinder is not null)

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Microsoft.Extensions.Logging;
 using Speckle.Desktop.Services.ArchicadReceive.Operations.Receive;
 using Speckle.DoubleNumerics;
 using Speckle.Objects;
@@ -14,6 +15,12 @@ namespace Speckle.Desktop.Services.ArchicadReceive;
 public sealed class HostObjectBuilder : IHostObjectBuilder
 {
   private readonly MaterialTable _materialTable = new();
+  private readonly ILogger<HostObjectBuilder> _logger;
+
+  public HostObjectBuilder(ILogger<HostObjectBuilder> logger)
+  {
+    _logger = logger;
+  }
 
   public async Task<string> Build(Base rootObject, string converterPath, CancellationToken cancellationToken)
   {
@@ -69,6 +76,7 @@ public sealed class HostObjectBuilder : IHostObjectBuilder
         }
         catch (Exception ex) when (!ex.IsFatal())
         {
+          _logger.LogWarning(ex, "Could not convert object {ObjectId}", localToGlobalMap.AtomicObject.id);
         }
       }
     );

@@ -82,10 +82,18 @@ public sealed class DesktopTooltip : IDisposable
   private async void OnCheckUpdates(object? sender, EventArgs e)
   {
     // ConfigureAwait(true) resumes on the UI thread, so the message box is shown from the thread
-    // that owns the tray. The message appears only when the check reports nothing found.
-    if (!await (_serviceProvider.CheckForUpdates()).ConfigureAwait(true))
+    // that owns the tray. The message appears only when the check reports nothing found, or
+    // tells why the check failed.
+    try
     {
-      Speckle.Desktop.Services.UI.Messages.Show("No updates found for version: " + Application.ProductVersion);
+      if (!await (_serviceProvider.CheckForUpdates()).ConfigureAwait(true))
+      {
+        Speckle.Desktop.Services.UI.Messages.Show("No updates found for version: " + Application.ProductVersion);
+      }
+    }
+    catch (Exception ex)
+    {
+      Speckle.Desktop.Services.UI.Messages.Show("Could not check for updates: " + ex.Message);
     }
   }
 

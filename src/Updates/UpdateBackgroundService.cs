@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Speckle.Desktop.Services.UI;
+using Speckle.Sdk;
 
 namespace Speckle.Desktop.Services.Updates;
 
@@ -31,10 +32,18 @@ public class UpdateBackgroundService : BackgroundService
 
     while (!stoppingToken.IsCancellationRequested)
     {
-      // A fresh scope per pass disposes scoped services after each check.
-      using (var scope = _serviceProvider.CreateScope())
+      // A fresh scope per pass disposes scoped services after each check. A failed check is logged
+      // and the next one runs after the interval.
+      try
       {
-        await scope.ServiceProvider.CheckForUpdates();
+        using (var scope = _serviceProvider.CreateScope())
+        {
+          await scope.ServiceProvider.CheckForUpdates();
+        }
+      }
+      catch (Exception ex) when (!ex.IsFatal())
+      {
+        _logger.LogError(ex, "Could not check for updates");
       }
 
       // The first check runs at startup before any wait; cancellation during the delay throws and

@@ -15,10 +15,10 @@ public sealed class ManifestResource : IManifestResource
 
   public async Task ExtractManifestResourceAsync(Assembly assembly, string resourceName, string destFilePath)
   {
-    Stream source = assembly.GetManifestResourceStream(resourceName)
+    using Stream source = assembly.GetManifestResourceStream(resourceName)
       ?? throw new MissingManifestResourceException("Could not find resource '" + resourceName + "'.");
 
-    await using var output = _fileEx.Open(destFilePath, FileMode.OpenOrCreate, FileAccess.Write);
+    await using var output = _fileEx.Open(destFilePath, FileMode.Create, FileAccess.Write);
     if (output is not null)
     {
       await source.CopyToAsync(output);

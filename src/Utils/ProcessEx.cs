@@ -17,7 +17,7 @@ public class ProcessEx : IProcessEx
         UseShellExecute = true,
         Verb = "open",
       }
-    );
+    )?.Dispose();
 
   /// <inheritdoc />
   public void Open(string path, string arguments, string verb)

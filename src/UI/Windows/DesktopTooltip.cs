@@ -92,16 +92,23 @@ public sealed class DesktopTooltip : IDisposable
   }
 
   /// <summary>
-  /// async void because it is an event handler. An exception from CheckForUpdates is not caught
-  /// here.
+  /// async void because it is an event handler, so a failed check is logged and shown here.
   /// </summary>
   private async void OnCheckUpdates(object? sender, EventArgs e)
   {
-    var result = await _serviceProvider.CheckForUpdates();
-    // The message appears only when no update is found.
-    if (!result)
+    try
     {
-      Messages.Show($"No updates found for version: {Application.ProductVersion}");
+      var result = await _serviceProvider.CheckForUpdates();
+      // The message appears only when no update is found.
+      if (!result)
+      {
+        Messages.Show($"No updates found for version: {Application.ProductVersion}");
+      }
+    }
+    catch (Exception ex)
+    {
+      _logger.LogError(ex, "Could not check for updates");
+      Messages.Show($"Could not check for updates: {ex.Message}");
     }
   }
 
