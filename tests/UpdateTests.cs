@@ -63,11 +63,7 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
   public async Task Background_service_prepares_the_newer_version_and_starts_the_updater_at_start()
   {
     using var services = Services(enabled: true);
-    using var service = new UpdateBackgroundService(
-      services,
-      services.GetRequiredService<ISettingsManager>(),
-      services.GetRequiredService<ILogger<UpdateBackgroundService>>()
-    );
+    using var service = ActivatorUtilities.CreateInstance<UpdateBackgroundService>(services);
     await service.StartAsync(CancellationToken.None);
     for (var i = 0; i < 100 && !_recorder.Exited; i++)
     {
@@ -84,11 +80,7 @@ public sealed class UpdateTests(HostFixture host) : IDisposable
   public async Task Background_service_logs_a_failed_check_and_keeps_running()
   {
     using var services = Services(enabled: true, feedUrl: "http://127.0.0.1:1/feed/");
-    using var service = new UpdateBackgroundService(
-      services,
-      services.GetRequiredService<ISettingsManager>(),
-      services.GetRequiredService<ILogger<UpdateBackgroundService>>()
-    );
+    using var service = ActivatorUtilities.CreateInstance<UpdateBackgroundService>(services);
     await service.StartAsync(CancellationToken.None);
     for (var i = 0; i < 100 && !service.ExecuteTask!.IsCompleted && !_recorder.Lines.Contains("Could not check for updates"); i++)
     {
