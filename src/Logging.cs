@@ -50,16 +50,16 @@ internal static class Logging
           exporter.Protocol = OtlpExportProtocol.HttpProtobuf;
           exporter.Endpoint = endpoint;
           StringBuilder headerBuilder = new();
-          var first = false;
+          var hasPrevious = false;
           foreach (var pair in headers)
           {
-            if (first)
+            if (hasPrevious)
             {
               headerBuilder.Append(',');
             }
             else
             {
-              first = true;
+              hasPrevious = true;
             }
             headerBuilder.Append(pair.Key).Append('=').Append(pair.Value);
           }

@@ -24,7 +24,7 @@ public sealed class HostObjectBuilder : IHostObjectBuilder
 
   public async Task<string> Build(Base rootObject, string converterPath, CancellationToken cancellationToken)
   {
-    // 1. Unpack the commit object. The TraversalContext's current is always the commit's base object.
+    // Unpack the commit object. The TraversalContext's current is always the commit's base object.
     RootObjectUnpacker rootObjectUnpacker = new(DefaultTraversal.CreateTraversalFunc());
     Instances.LocalToGlobalUnpacker instanceUnpacker = new();
 
@@ -98,10 +98,10 @@ public sealed class HostObjectBuilder : IHostObjectBuilder
     ArchicadElement result = new();
 
     HashSet<string> materialNameSet = [];
-    Matrix4x4 mmt = Matrix4x4.Identity;
+    Matrix4x4 combinedMatrix = Matrix4x4.Identity;
     foreach (Matrix4x4 m in matrix.Reverse())
     {
-      mmt *= m;
+      combinedMatrix *= m;
     }
 
     double scaleFactor = 1;
@@ -119,13 +119,13 @@ public sealed class HostObjectBuilder : IHostObjectBuilder
         result.AddMaterial(material);
       }
 
-      ArchicadMesh arch_mesh = new(mesh, material.Name);
+      ArchicadMesh archicadMesh = new(mesh, material.Name);
 
       // Apply transformations
-      arch_mesh.ApplyTransform(mmt);
-      arch_mesh.Scale(scaleFactor);
+      archicadMesh.ApplyTransform(combinedMatrix);
+      archicadMesh.Scale(scaleFactor);
 
-      result.AddMesh(arch_mesh);
+      result.AddMesh(archicadMesh);
     }
 
     return result;

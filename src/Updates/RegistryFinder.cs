@@ -18,17 +18,17 @@ public class RegistryFinder : IRegistryFinder
     try
     {
       // Per-user key where each value name is a slug and each value is a version string.
-      using var myCurrentKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Speckle\Services\InstalledConnectors");
-      if (myCurrentKey is null)
+      using var connectorsKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Speckle\Services\InstalledConnectors");
+      if (connectorsKey is null)
       {
         _logger.LogWarning("Connector registry key not found");
         return versions;
       }
 
-      var valueNames = myCurrentKey.GetValueNames();
+      var valueNames = connectorsKey.GetValueNames();
       foreach (var valueName in valueNames)
       {
-        var value = myCurrentKey.GetValue(valueName);
+        var value = connectorsKey.GetValue(valueName);
         if (value is null)
         {
           _logger.LogWarning($"Connector registry key '{valueName}' not found");

@@ -12,9 +12,9 @@ public static class UpdateManagerExtensions
 {
   public static Task<bool>? CheckForUpdates(this IServiceProvider? serviceProvider)
   {
-    var updateStipler = serviceProvider?.GetRequiredService<IUpdateProcess>();
+    var updateProcess = serviceProvider?.GetRequiredService<IUpdateProcess>();
     const bool RESTART = true;
-    return updateStipler?.CheckForSelfUpdates(RESTART) ?? Task.FromResult(false);
+    return updateProcess?.CheckForSelfUpdates(RESTART) ?? Task.FromResult(false);
   }
 
   public static IServiceCollection AddUpdateServices(this IServiceCollection services)

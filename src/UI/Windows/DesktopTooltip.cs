@@ -85,10 +85,10 @@ public sealed class DesktopTooltip : IDisposable
   {
     // Settings are reloaded rather than reused from the constructor, so other fields changed since
     // startup are kept and only Enabled is overwritten.
-    var s = _settingsManager.Load();
-    s.Enabled = _toggleItem.Checked;
+    var settings = _settingsManager.Load();
+    settings.Enabled = _toggleItem.Checked;
 
-    _settingsManager.Save(s);
+    _settingsManager.Save(settings);
   }
 
   /// <summary>
