@@ -10,13 +10,13 @@ public sealed class MaterialTable
 
   public MaterialTable()
   {
-    RenderMaterial defaultmaterial =
+    RenderMaterial defaultRenderMaterial =
       new()
       {
         name = "specke_default_material",
         diffuse = Color.LightGray.ToArgb()
       };
-    _defaultMaterial = new(defaultmaterial);
+    _defaultMaterial = new(defaultRenderMaterial);
   }
 
   /// <summary>
@@ -34,13 +34,12 @@ public sealed class MaterialTable
 
     foreach (RenderMaterialProxy renderMaterialProxy in renderMaterialProxies)
     {
-      var proxyBaseId = renderMaterialProxy.GetId();
       RenderMaterial speckleMaterial = renderMaterialProxy.value;
       ArchicadMaterial connectorMaterial = new(speckleMaterial);
 
       foreach (string objectAppId in renderMaterialProxy.objects)
       {
-        _materialTable?.TryAdd(objectAppId, connectorMaterial);
+        _materialTable.TryAdd(objectAppId, connectorMaterial);
       }
     }
   }

@@ -86,14 +86,14 @@ public sealed class DesktopTooltip : IDisposable
     // tells why the check failed.
     try
     {
-      if (!await (_serviceProvider.CheckForUpdates()).ConfigureAwait(true))
+      if (!await _serviceProvider.CheckForUpdates().ConfigureAwait(true))
       {
-        Speckle.Desktop.Services.UI.Messages.Show("No updates found for version: " + Application.ProductVersion);
+        Messages.Show("No updates found for version: " + Application.ProductVersion);
       }
     }
     catch (Exception ex)
     {
-      Speckle.Desktop.Services.UI.Messages.Show("Could not check for updates: " + ex.Message);
+      Messages.Show("Could not check for updates: " + ex.Message);
     }
   }
 
@@ -132,9 +132,9 @@ public sealed class DesktopTooltip : IDisposable
     sb.Append("Installed Speckle Apps:").AppendLine();
 
     // Sorted by slug so the listing order is stable between runs.
-    foreach (var spkApp in _registryFinder.GetInstalledSpeckleApps().OrderBy(x => x.Slug))
+    foreach (var app in _registryFinder.GetInstalledSpeckleApps().OrderBy(x => x.Slug))
     {
-      sb.Append('\t').Append(spkApp.Slug.Value).Append("  ").Append(spkApp.Version).AppendLine();
+      sb.Append('\t').Append(app.Slug.Value).Append("  ").Append(app.Version).AppendLine();
     }
     sb.AppendLine();
 

@@ -75,7 +75,7 @@ public class UIOperations : IUIOperations
   {
     try { 
       _modelCacheManager.ClearCache();
-    } catch (System.Exception ex)
+    } catch (Exception ex)
     {
       _logger.LogError(ex, "Error while clearing cache.");
     }
