@@ -17,13 +17,11 @@ public static class ArchicadReceiveExtensions
         HttpContext context,
         ArchicadReceiveRequest request,
         [FromServices] IAccountManager accountManager,
-        [FromServices] IClientFactory clientFactory,
         [FromServices] IOperations operations,
         [FromServices] IHostObjectBuilder hostObjectBuilder
       ) =>
       {
         Account account = accountManager.GetAccount(request.AccountId);
-        using var client = clientFactory.Create(account);
 
         var speckleObject = await operations.Receive2(new Uri(account.serverInfo.url), request.ProjectId, request.ReferencedObject, account.token).ConfigureAwait(false);
         try

@@ -1,40 +1,13 @@
-// Stand-in for the SDK's API: a client for an account, and the receive of an object and its
-// children from a server, deserialised into Base objects.
+// Stand-in for the SDK's API: the receive of an object and its children from a server,
+// deserialised into Base objects.
 using System.Collections;
-using System.Net.Http.Headers;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Speckle.DoubleNumerics;
-using Speckle.Sdk.Credentials;
-using Speckle.Sdk.Helpers;
 using Speckle.Sdk.Models;
 using Speckle.Sdk.Transports;
 
 namespace Speckle.Sdk.Api;
-
-public sealed class Client(Account account, HttpClient httpClient) : IDisposable
-{
-  public Account Account { get; } = account;
-  public HttpClient HttpClient { get; } = httpClient;
-
-  public void Dispose() => HttpClient.Dispose();
-}
-
-public interface IClientFactory
-{
-  Client Create(Account account);
-}
-
-public sealed class ClientFactory(ISpeckleHttp speckleHttp) : IClientFactory
-{
-  public Client Create(Account account)
-  {
-    var httpClient = speckleHttp.CreateHttpClient();
-    httpClient.BaseAddress = new Uri(account.serverInfo.url);
-    httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", account.token);
-    return new Client(account, httpClient);
-  }
-}
 
 public interface IOperations
 {

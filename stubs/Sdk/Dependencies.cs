@@ -25,7 +25,6 @@ public static class ServiceRegistration
     services.AddSingleton<IModelCacheManager, ModelCacheManager>();
     services.AddSingleton<ServerObjectDownloader>();
     services.AddSingleton<SQLite.ISqLiteJsonCacheManagerFactory, SQLite.SqLiteJsonCacheManagerFactory>();
-    services.AddSingleton<IClientFactory, ClientFactory>();
     services.AddSingleton<IOperations>(sp => new Operations(sp.GetRequiredService<ServerObjectDownloader>(), typeAssemblies));
     return services;
   }
