@@ -1,3 +1,5 @@
+using Speckle.Desktop.Services.UI;
+
 namespace Speckle.Desktop.Services.Updates;
 
 public class VersionDetermination : IVersionDetermination
@@ -10,7 +12,7 @@ public class VersionDetermination : IVersionDetermination
   {
     if (string.IsNullOrWhiteSpace(channel))
     {
-      return "stable";
+      return Settings.DefaultChannel;
     }
     return channel.ToLowerInvariant();
   }
